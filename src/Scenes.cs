@@ -190,7 +190,7 @@ public static class Scenes
 				anim.AddState("Down", 1, false, Ev(1, "AnimationCall_DownToStand"));
 				continue;
 			}
-			anim.AddState("Attack", 0.8f, true, Ev(0.4f, "AnimationAttack"), Ev(0.4f, "CallEffect", 0));
+			anim.AddState("Attack", 0.5f, true, Ev(0.25f, "AnimationAttack"), Ev(0.25f, "CallEffect", 0));
 			SpawnEffectWithAnim spawnEffect = models[i].AddComponent<SpawnEffectWithAnim>();
 			spawnEffect.effectList.Add(new SpawnEffectWithAnim.Effect { prefab = prefabs["EffectAttack"], pointSpawn = Obj("PointEffect", models[i].transform, 0, 1, 0.8f).transform, deleyDestroy = 0.5f });
 			GameObject area 				= Obj("AttackingArea", models[i].transform);

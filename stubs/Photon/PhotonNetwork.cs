@@ -19,7 +19,6 @@ public static class PhotonNetwork
 	public static Room room;
 	public static int sendRate = 20, sendRateOnSerialize = 10;
 	internal static int masterId;
-	static ConnectionState state;
 	static RoomInfo[] rooms = new RoomInfo[0];
 	static List<PhotonPlayer> players = new List<PhotonPlayer>();
 	static ConcurrentQueue<string> inbox = new ConcurrentQueue<string>();
@@ -34,14 +33,11 @@ public static class PhotonNetwork
 		Engine.onFrameStart += Frame;
 	}
 
-	public static ConnectionState connectionState
-	{
-		get { return state; }
-	}
+	public static ConnectionState connectionState { get; private set; }
 
 	public static bool connected
 	{
-		get { return state == ConnectionState.Connected; }
+		get { return connectionState == ConnectionState.Connected; }
 	}
 
 	public static bool isMasterClient
@@ -67,7 +63,7 @@ public static class PhotonNetwork
 
 	public static bool ConnectUsingSettings(string gameVersion)
 	{
-		if (state != ConnectionState.Disconnected)
+		if (connectionState != ConnectionState.Disconnected)
 			return false;
 		string host = "localhost";
 		int port = 5055;
@@ -83,7 +79,7 @@ public static class PhotonNetwork
 			port = int.Parse(env);
 		if (host == "localhost")
 			host = "127.0.0.1";
-		state = ConnectionState.Connecting;
+		connectionState = ConnectionState.Connecting;
 		new Thread(() => Receive(host, port)) { IsBackground = true }.Start();
 		return true;
 	}
@@ -97,7 +93,7 @@ public static class PhotonNetwork
 			c.Connect(host, port);
 			NetworkStream s = c.GetStream();
 			writer = new StreamWriter(s) { AutoFlush = true };
-			state = ConnectionState.Connected;
+			connectionState = ConnectionState.Connected;
 			StreamReader r = new StreamReader(s);
 			for (string line; (line = r.ReadLine()) != null; )
 				inbox.Enqueue(line);
@@ -147,7 +143,7 @@ public static class PhotonNetwork
 	{
 		JsonArray ids = new JsonArray();
 		GameObject go = Spawn(prefab, pos, rot, owner, ids);
-		if (go != null && ids.Count > 0)
+		if (ids.Count > 0)
 			Send(new JsonObject { ["t"] = "inst", ["p"] = prefab, ["v"] = (int)ids[0], ["ids"] = ids, ["o"] = owner, ["pos"] = Enc(pos), ["rot"] = Enc(rot) });
 		return go;
 	}
@@ -155,13 +151,7 @@ public static class PhotonNetwork
 	// Ids: actorNr * 1000 + n for a player's objects, 100..999 for scene objects.
 	static GameObject Spawn(string prefab, Vector3 pos, Quaternion rot, int owner, JsonArray ids)
 	{
-		Object o = Resources.Load(prefab);
-		if (o == null)
-		{
-			Debug.Log("No prefab named " + prefab);
-			return null;
-		}
-		GameObject go = (GameObject)Object.Instantiate(o, pos, rot);
+		GameObject go = (GameObject)Object.Instantiate(Resources.Load(prefab), pos, rot);
 		PhotonView[] views = go.GetComponents<PhotonView>();
 		for (int i = 0; i < views.Length; i++)
 		{
@@ -223,15 +213,18 @@ public static class PhotonNetwork
 
 	static void Frame()
 	{
+		// After an instantiation the rest waits a frame, so the new object's Start runs before
+		// messages that reach it.
 		string line;
-		while (inbox.TryDequeue(out line))
+		bool wait = false;
+		while (!wait && inbox.TryDequeue(out line))
 		{
 			try
 			{
 				if (line == null)
 					Lost();
 				else
-					Handle(JsonNode.Parse(line).AsObject());
+					wait = Handle(JsonNode.Parse(line).AsObject());
 			}
 			catch (Exception e)
 			{
@@ -247,7 +240,7 @@ public static class PhotonNetwork
 
 	static void Lost()
 	{
-		state = ConnectionState.Disconnected;
+		connectionState = ConnectionState.Disconnected;
 		writer = null;
 		room = null;
 		players.Clear();
@@ -256,7 +249,7 @@ public static class PhotonNetwork
 		Call("OnDisconnectedFromPhoton");
 	}
 
-	static void Handle(JsonObject m)
+	static bool Handle(JsonObject m)
 	{
 		PhotonView v;
 		switch ((string)m["t"])
@@ -300,7 +293,10 @@ public static class PhotonNetwork
 				masterId = (int)m["m"];
 				foreach (PhotonView pv in Object.FindObjectsOfType<PhotonView>(true))
 					if (pv.ownerId == id)
+					{
+						pv.gameObject.SetActive(false);
 						Object.Destroy(pv.gameObject);
+					}
 				Call("OnPhotonPlayerDisconnected", gone);
 				if (masterId != old)
 					Call("OnMasterClientSwitched", Find(masterId));
@@ -318,7 +314,7 @@ public static class PhotonNetwork
 				break;
 			case "inst":
 				Spawn((string)m["p"], (Vector3)Dec(m["pos"]), (Quaternion)Dec(m["rot"]), (int)m["o"], m["ids"].AsArray());
-				break;
+				return true;
 			case "dest":
 				v = View((int)m["v"]);
 				if (v)
@@ -338,6 +334,7 @@ public static class PhotonNetwork
 				}
 				break;
 		}
+		return false;
 	}
 
 	static PhotonPlayer NewPlayer(JsonNode n)
@@ -435,49 +432,34 @@ public static class PhotonNetwork
 	// Values keep their types on the wire as [tag, value]; null stays null.
 	static JsonNode Enc(object o)
 	{
-		JsonNode v;
-		string t;
 		switch (o)
 		{
 			case null:
 				return null;
 			case int i:
-				t = "i";
-				v = i;
-				break;
+				return T("i", i);
 			case float f:
-				t = "f";
-				v = f;
-				break;
+				return T("f", f);
 			case bool b:
-				t = "b";
-				v = b;
-				break;
+				return T("b", b);
 			case Vector3 p:
-				t = "v";
-				v = new JsonArray(p.x, p.y, p.z);
-				break;
+				return T("v", new JsonArray(p.x, p.y, p.z));
 			case Quaternion q:
-				t = "q";
-				v = new JsonArray(q.x, q.y, q.z, q.w);
-				break;
+				return T("q", new JsonArray(q.x, q.y, q.z, q.w));
 			case System.Collections.Hashtable h:
-				t = "h";
-				v = EncH(h);
-				break;
+				return T("h", EncH(h));
 			case object[] a:
-				t = "a";
 				JsonArray l = new JsonArray();
 				foreach (object x in a)
 					l.Add(Enc(x));
-				v = l;
-				break;
-			default:
-				t = "s";
-				v = o.ToString();
-				break;
+				return T("a", l);
 		}
-		return new JsonArray(t, v);
+		return T("s", o.ToString());
+	}
+
+	static JsonArray T(string tag, JsonNode v)
+	{
+		return new JsonArray(tag, v);
 	}
 
 	static object Dec(JsonNode n)

@@ -392,8 +392,8 @@ namespace UnityEngine
 				Load();
 			StartNew();
 			onFrameStart?.Invoke();
-			Physics.Step();
 			StartNew();
+			Physics.Step();
 			foreach (var b in Active())
 				if (b.started && b.gameObject.activeInHierarchy)
 					Call(b, "Update");

@@ -32,7 +32,9 @@ public class PlayTests
 			var (red, blue) = m.Play();
 			red.Send("aim -1 3", "wait 10");
 			Assert.Contains("PlayerRed(Clone)/Normal playing Run", red.Screen());
-			string stop = Session.Walk(red, "PlayerRed", -1, 3);
+			Session.Walk(red, "PlayerRed", -1, 3);
+			red.Send("wait 30");
+			string stop = red.Screen();
 			red.Send("wait 30");
 			string still = red.Screen();
 			Assert.Contains("PlayerRed(Clone)/Normal playing Idle", still);

@@ -30,6 +30,7 @@ public class SceneTests
 		character.GetComponent<Controller>().animState = Controller.AnimState.Attack;
 		Frames(30);
 		Assert.Single(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "EffectAttack(Clone)");
+		character.GetComponent<Controller>().animState = Controller.AnimState.Idle;
 		Frames(40);
 		Assert.True(popup == null);
 		Assert.DoesNotContain(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "EffectAttack(Clone)");

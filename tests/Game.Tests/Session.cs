@@ -71,20 +71,21 @@ public sealed class Session : IDisposable
 	}
 
 	/// <summary>Walks the character to the ground point, aiming again as the camera follows.</summary>
-	public static string Walk(Player p, string character, float x, float z)
+	public static string Walk(Player p, string character, float x, float z, string until = "^$")
 	{
+		string screen = "";
 		for (int i = 0; i < 60; i++)
 		{
 			p.Send(string.Format(CultureInfo.InvariantCulture, "aim {0} {1}", x, z), "wait 4");
-			string screen = p.Screen();
+			screen = p.Screen();
 			Vector3 at = Player.Where(screen, character);
-			if (Math.Abs(at.x - x) < 0.8f && Math.Abs(at.z - z) < 0.8f)
+			if (Math.Abs(at.x - x) < 0.8f && Math.Abs(at.z - z) < 0.8f || Regex.IsMatch(screen, until, RegexOptions.Multiline))
 			{
 				p.Send("mouse 400 5000");
 				return screen;
 			}
 		}
-		throw new Exception(character + " never reached " + x + ", " + z);
+		throw new Exception(character + " never reached " + x + ", " + z + ":\n" + screen);
 	}
 
 	public static Vector3[] Sheep(string screen)
@@ -109,12 +110,15 @@ public sealed class Session : IDisposable
 		throw new Exception(character + " never picked a sheep");
 	}
 
-	/// <summary>From 6 m before Red's tower, faces it, charges for 1 s and throws.</summary>
-	public static void ScoreForRed(Player red)
+	/// <summary>Picks sheep and throws each from 6 m before Red's tower, charged for 1 s, until Red has that many.</summary>
+	public static void ScoreForRed(Player red, int sheep)
 	{
-		Pick(red, "PlayerRed");
-		Walk(red, "PlayerRed", -4, 0);
-		red.Send("aim -10 0", "down", "wait 60", "up", "wait 60");
+		for (int i = 0; i < sheep + 3 && !red.Screen().Contains("CountSheep/textCount \"" + sheep + "\""); i++)
+		{
+			Pick(red, "PlayerRed");
+			Walk(red, "PlayerRed", -4, 0);
+			red.Send("aim -10 0", "down", "wait 60", "up", "wait 90");
+		}
 	}
 
 	public void Dispose()
