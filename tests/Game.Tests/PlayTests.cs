@@ -89,3 +89,22 @@ public class PlayTests
 		}
 	}
 }
+
+public class TotemTests
+{
+	[Fact]
+	public void TotemShootsAnEnemyInRangeAndNotAFriend()
+	{
+		using (var m = new Session())
+		{
+			var (red, blue) = m.Play();
+			Session.Walk(red, "PlayerRed", -8, -3);
+			red.Send("wait 60");
+			string friend = red.Screen();
+			Assert.Contains("TotemTeam1/Model playing Idle", friend);
+			Assert.DoesNotContain("ToTemBullet", friend);
+			Session.Walk(blue, "PlayerBlue", -7, -2, "PlayerBlue\\(Clone\\)/Normal playing Down");
+			Assert.DoesNotContain("PlayerRed(Clone)/Normal playing Down", red.Output);
+		}
+	}
+}

@@ -2,6 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Small jobs of the GamePlay scene's parts, run in this process on the engine stand-in.</summary>
+[Collection("engine")]
 public class SceneTests
 {
 	static void Frames(int n)

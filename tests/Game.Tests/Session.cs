@@ -11,7 +11,7 @@ using UnityEngine;
 /// </summary>
 public sealed class Session : IDisposable
 {
-	readonly int port = Player.FreePort();
+	public readonly int port = Player.FreePort();
 	readonly List<Player> all = new List<Player>();
 
 	public Session()
