@@ -14,7 +14,8 @@ namespace UnityEngine
 
 		internal void Box(Vector3 at, out Vector3 min, out Vector3 max)
 		{
-			Vector3 c = at + transform.rotation * Vector3.Scale(transform.lossyScale, Center);
+			// A character controller stays upright whatever its rotation.
+			Vector3 c = at + (this is CharacterController ? Quaternion.identity : transform.rotation) * Vector3.Scale(transform.lossyScale, Center);
 			Vector3 s = Vector3.Scale(transform.lossyScale, Size) * 0.5f;
 			s = new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z));
 			min = c - s;

@@ -123,6 +123,7 @@ public sealed class Session : IDisposable
 
 	public void Dispose()
 	{
+		all.Reverse();
 		foreach (Player p in all)
 			p.Dispose();
 	}
