@@ -35,9 +35,9 @@ public static class Program
 		Stopwatch clock = Stopwatch.StartNew();
 		for(long frame = 0;;frame++)
 		{
-			string command;
-			while(frames == 0 && (next.Count > 0 || typed.TryTake(out command) && Enqueue(command)))
-				Run(next.Dequeue().Split(' '));
+			string command = null;
+			while(frames == 0 && (next.Count > 0 ? (command = next.Dequeue()) != null : typed.TryTake(out command)))
+				Run(command.Trim().Split(' '));
 			if(frames == 0 && typed.IsCompleted)
 				return;
 			Engine.Frame();
@@ -52,12 +52,6 @@ public static class Program
 				frame = 0;
 			}
 		}
-	}
-
-	static bool Enqueue(string command)
-	{
-		next.Enqueue(command.Trim());
-		return true;
 	}
 
 	static float F(string s)
