@@ -52,7 +52,7 @@ namespace UnityEngine
 		public void Move(Vector3 motion) { Physics.Sweep(this, motion); }
 	}
 
-	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+	public enum ForceMode { Impulse }
 
 	public class Rigidbody : Component
 	{
@@ -62,7 +62,7 @@ namespace UnityEngine
 
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
-			velocity += mode == ForceMode.Impulse ? force / mass : mode == ForceMode.VelocityChange ? force : force * Time.deltaTime / (mode == ForceMode.Force ? mass : 1);
+			velocity += force / mass;
 		}
 	}
 
