@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using System.Collections.Generic;
 
 /// <summary>
 /// What Unity's scenes and prefabs would hold, built in code: the "Title" and "GamePlay" scenes,
@@ -10,8 +9,6 @@ using System.Collections.Generic;
 /// </summary>
 public static class Scenes
 {
-	static Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
-
 	public static void Register()
 	{
 		Engine.buildingPrefabs = true;
@@ -81,9 +78,13 @@ public static class Scenes
 	static GameObject Prefab(string name)
 	{
 		GameObject go = new GameObject(name);
-		prefabs[name] = go;
 		Resources.Add(go);
 		return go;
+	}
+
+	static GameObject Asset(string name)
+	{
+		return (GameObject)Resources.Load(name);
 	}
 
 	static PhotonView View(GameObject go, int viewID)
@@ -122,7 +123,7 @@ public static class Scenes
 		sheep.AddComponent<PhotonView>();
 
 		GameObject held 					= Prefab("Sheep-1");
-		held.AddComponent<Sheep>().effectDestroy = prefabs["EffectSheep"];
+		held.AddComponent<Sheep>().effectDestroy = Asset("EffectSheep");
 		Rigidbody body 						= held.AddComponent<Rigidbody>();
 		body.isKinematic 					= true;
 		body.useGravity 					= false;
@@ -133,7 +134,7 @@ public static class Scenes
 
 		GameObject bullet 					= Prefab("ToTemBullet");
 		ToTemBullet totemBullet 			= bullet.AddComponent<ToTemBullet>();
-		totemBullet.effect 					= prefabs["EffectHit"];
+		totemBullet.effect 					= Asset("EffectHit");
 		totemBullet.speedMove 				= 8;
 		Box(bullet, 0.4f, 0.4f, 0.4f, 0, true);
 
@@ -159,7 +160,7 @@ public static class Scenes
 		Controller controller 				= root.AddComponent<Controller>();
 		controller.speedMove 				= 2;
 		controller.speedRotate 				= 10;
-		controller.effectTransformSpecial 	= prefabs["EffectTransform"];
+		controller.effectTransformSpecial 	= Asset("EffectTransform");
 
 		GameObject pick 					= Obj("PointPickSheep", root.transform, 0, 1.2f, 0.5f);
 		pick.transform.localRotation 		= Quaternion.Euler(-30, 0, 0);
@@ -192,7 +193,7 @@ public static class Scenes
 			}
 			anim.AddState("Attack", 0.5f, true, Ev(0.25f, "AnimationAttack"), Ev(0.25f, "CallEffect", 0));
 			SpawnEffectWithAnim spawnEffect = models[i].AddComponent<SpawnEffectWithAnim>();
-			spawnEffect.effectList.Add(new SpawnEffectWithAnim.Effect { prefab = prefabs["EffectAttack"], pointSpawn = Obj("PointEffect", models[i].transform, 0, 1, 0.8f).transform, deleyDestroy = 0.5f });
+			spawnEffect.effectList.Add(new SpawnEffectWithAnim.Effect { prefab = Asset("EffectAttack"), pointSpawn = Obj("PointEffect", models[i].transform, 0, 1, 0.8f).transform, deleyDestroy = 0.5f });
 			GameObject area 				= Obj("AttackingArea", models[i].transform);
 			area.tag 						= "AttackingArea";
 			Box(area, 2, 2, 2, 1, true);
@@ -217,8 +218,8 @@ public static class Scenes
 		RoomManager rm 						= manager.AddComponent<RoomManager>();
 		View(manager, 1);
 		rm.playerName 						= "Player";
-		rm.roomObjectPref 					= prefabs["RoomObject"];
-		rm.playerObjectPref 				= prefabs["PlayerObject"];
+		rm.roomObjectPref 					= Asset("RoomObject");
+		rm.playerObjectPref 				= Asset("PlayerObject");
 
 		Transform canvas 					= Obj("Canvas", null).transform;
 		canvas.gameObject.AddComponent<Canvas>();
@@ -226,7 +227,7 @@ public static class Scenes
 		rm.rootTitle 						= Obj("rootTitle", canvas);
 		Label("textTitle", rm.rootTitle.transform, "Tap to start");
 		SpawnSheep spawnSheep 				= Obj("spawnSheep", rm.rootTitle.transform).AddComponent<SpawnSheep>();
-		spawnSheep.sheepPref 				= prefabs["TitleSheep"];
+		spawnSheep.sheepPref 				= Asset("TitleSheep");
 		spawnSheep.deleySpawn 				= 0.5f;
 		spawnSheep.rangeX 					= 5;
 		spawnSheep.lifeTime 				= 3;
@@ -269,7 +270,7 @@ public static class Scenes
 		gc.playerTeam1PrefName 				= "PlayerRed";
 		gc.playerTeam2PrefName 				= "PlayerBlue";
 		gc.sheepPrefName 					= "Sheep";
-		gc.textSheepScorePopup 				= prefabs["SheepPopupScore"];
+		gc.textSheepScorePopup 				= Asset("SheepPopupScore");
 		gc.sheepSpawnMax 					= 6;
 		gc.deleySpawnSheep 					= 3;
 		gc.cameraForTrailTouch 				= Obj("TrailCamera", cameraObject.transform).AddComponent<Camera>();
@@ -321,7 +322,7 @@ public static class Scenes
 			View(totem, 2 + team);
 			totemAttacker.team 				= team;
 			totemAttacker.range 			= 5;
-			totemAttacker.bulletPref 		= prefabs["ToTemBullet"];
+			totemAttacker.bulletPref 		= Asset("ToTemBullet");
 			totemAttacker.pointSpawnBullet 	= Obj("PointSpawnBullet", totem.transform, 0, 1, 0.6f).transform;
 			GameObject totemModel 			= Obj("Model", totem.transform);
 			totemModel.AddComponent<TotemAnimLink>().totemAtk = totemAttacker;

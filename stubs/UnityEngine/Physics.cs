@@ -142,10 +142,8 @@ namespace UnityEngine
 				}
 			foreach (var p in now.Where(p => !touching.Contains(p)).ToList())
 			{
-				if (p.Item1 && p.Item2)
-					p.Item1.gameObject.SendMessage("OnTriggerEnter", p.Item2);
-				if (p.Item1 && p.Item2)
-					p.Item2.gameObject.SendMessage("OnTriggerEnter", p.Item1);
+				p.Item1.gameObject.SendMessage("OnTriggerEnter", p.Item2);
+				p.Item2.gameObject.SendMessage("OnTriggerEnter", p.Item1);
 			}
 			touching = now;
 		}
