@@ -101,7 +101,10 @@ public sealed class Session : IDisposable
 		{
 			string screen = p.Until("^Sheep[ (]");
 			if (screen.Contains(character + "(Clone)/PointPickSheep/Sheep-1"))
+			{
+				p.Send("mouse 400 5000");
 				return screen;
+			}
 			Vector3 at = Player.Where(screen, character);
 			Vector3 sheep = Sheep(screen).OrderBy(s => Vector3.Distance(s, at)).First();
 			Vector3 beyond = sheep + (sheep - at).normalized * 0.6f;
