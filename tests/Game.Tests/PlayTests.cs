@@ -55,10 +55,9 @@ public class PlayTests
 			red.Expect("sound sheep0");
 			Assert.Contains("PlayerRed(Clone)/PointPickSheep/Sheep-1(Clone)", blue.Until("PlayerRed\\(Clone\\)/PointPickSheep/Sheep-1"));
 			Assert.Matches("PlayerRed\\(Clone\\)/Normal playing (Idle|Run) Hold", red.Screen());
-			Session.Walk(red, "PlayerRed", -4, 0);
-			red.Send("aim -10 0", "down", "wait 60", "up");
-			string scored = red.Until("SheepPopupScore");
+			Session.ScoreForRed(red, 1);
 			Assert.Contains("CountSheep/textCount \"1\"", red.Until("CountSheep/textCount \"1\""));
+			Assert.Contains("SheepPopupScore(Clone)", red.Output);
 			Assert.Contains("sound sheep1", blue.Output);
 			blue.Send("wait 60");
 			Assert.Contains("CountSheep/textCount \"0\"", blue.Screen());
