@@ -26,7 +26,6 @@ public static class PhotonNetwork
 	static bool inLobby;
 	static int lastId, lastScene = 99;
 	static float lastSerialize = -1;
-	static Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 
 	static PhotonNetwork()
 	{
@@ -393,26 +392,10 @@ public static class PhotonNetwork
 
 	static bool Invoke(MonoBehaviour b, string name, object[] args, bool rpc)
 	{
-		Type type = b.GetType();
-		MethodInfo found;
-		if (!methods.TryGetValue((type, name, args.Length), out found))
-		{
-			for (Type t = type; t != null && found == null; t = t.BaseType)
-				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (m.Name == name && m.GetParameters().Length == args.Length && (!rpc || m.IsDefined(typeof(PunRPC), true)))
-						found = m;
-			methods[(type, name, args.Length)] = found;
-		}
-		if (found == null)
+		MethodInfo m = Engine.Find(b.GetType(), name);
+		if (m == null || rpc && !m.IsDefined(typeof(PunRPC), true))
 			return false;
-		try
-		{
-			found.Invoke(b, args);
-		}
-		catch (Exception e)
-		{
-			Debug.Log(e.InnerException ?? e);
-		}
+		Engine.Call(b, name, args);
 		return true;
 	}
 

@@ -162,8 +162,7 @@ namespace UnityEngine
 		{
 			var c = new T { gameObject = this };
 			components.Add(c);
-			if (!Engine.loading)
-				Engine.Wake(this);
+			Engine.Wake(this);
 			return c;
 		}
 
@@ -328,7 +327,7 @@ namespace UnityEngine
 
 		public static void AddScene(string name, Action build) { scenes[name] = build; }
 
-		internal static MethodInfo Find(Type type, string name)
+		public static MethodInfo Find(Type type, string name)
 		{
 			MethodInfo m;
 			if (!methods.TryGetValue((type, name), out m))
