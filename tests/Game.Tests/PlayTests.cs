@@ -81,9 +81,7 @@ public class PlayTests
 		{
 			var (red, blue) = m.Play("--android");
 			red.Send("touch 400 300");
-			Session.Pick(red, "PlayerRed");
-			Session.Walk(red, "PlayerRed", -4, 0);
-			red.Send("lift", "wait 2", "touch 400 300", "wait 2", "lift", "wait 2", "touch 400 300", "aim -10 0", "wait 60", "lift");
+			Session.ScoreForRed(red, 1, "lift", "wait 2", "touch 400 300", "wait 2", "lift", "wait 2", "touch 400 300", "aim -10 0", "wait 60", "lift", "wait 40", "touch 400 300");
 			Assert.Contains("CountSheep/textCount \"1\"", red.Until("CountSheep/textCount \"1\""));
 		}
 	}

@@ -70,20 +70,17 @@ public sealed class Session : IDisposable
 		return (red, blue);
 	}
 
-	/// <summary>Walks the character to the ground point, aiming again as the camera follows.</summary>
+	/// <summary>Walks the character to the ground point a few frames at a time, aiming again as the camera follows.</summary>
 	public static string Walk(Player p, string character, float x, float z, string until = "^$")
 	{
 		string screen = "";
 		for (int i = 0; i < 60; i++)
 		{
-			p.Send(string.Format(CultureInfo.InvariantCulture, "aim {0} {1}", x, z), "wait 4");
+			p.Send(string.Format(CultureInfo.InvariantCulture, "aim {0} {1}", x, z), "wait 4", "mouse 400 5000");
 			screen = p.Screen();
 			Vector3 at = Player.Where(screen, character);
 			if (Math.Abs(at.x - x) < 0.8f && Math.Abs(at.z - z) < 0.8f || Regex.IsMatch(screen, until, RegexOptions.Multiline))
-			{
-				p.Send("mouse 400 5000");
 				return screen;
-			}
 		}
 		throw new Exception(character + " never reached " + x + ", " + z + ":\n" + screen);
 	}
@@ -101,26 +98,25 @@ public sealed class Session : IDisposable
 		{
 			string screen = p.Until("^Sheep[ (]");
 			if (screen.Contains(character + "(Clone)/PointPickSheep/Sheep-1"))
-			{
-				p.Send("mouse 400 5000");
 				return screen;
-			}
 			Vector3 at = Player.Where(screen, character);
 			Vector3 sheep = Sheep(screen).OrderBy(s => Vector3.Distance(s, at)).First();
 			Vector3 beyond = sheep + (sheep - at).normalized * 0.6f;
-			p.Send(string.Format(CultureInfo.InvariantCulture, "aim {0} {1}", beyond.x, beyond.z), "wait 4");
+			p.Send(string.Format(CultureInfo.InvariantCulture, "aim {0} {1}", beyond.x, beyond.z), "wait 4", "mouse 400 5000");
 		}
 		throw new Exception(character + " never picked a sheep");
 	}
 
-	/// <summary>Picks sheep and throws each from 6 m before Red's tower, charged for 1 s, until Red has that many.</summary>
-	public static void ScoreForRed(Player red, int sheep)
+	/// <summary>Picks sheep and throws each from 6 m before Red's tower (by default with the mouse,
+	/// charged for 1 s), until Red has that many.</summary>
+	public static void ScoreForRed(Player red, int sheep, params string[] toss)
 	{
 		for (int i = 0; i < sheep + 3 && !red.Screen().Contains("CountSheep/textCount \"" + sheep + "\""); i++)
 		{
 			Pick(red, "PlayerRed");
 			Walk(red, "PlayerRed", -4, 0);
-			red.Send("aim -10 0", "down", "wait 60", "up", "wait 90");
+			red.Send(toss.Length > 0 ? toss : new[] { "aim -10 0", "down", "wait 60", "up" });
+			red.Send("wait 90");
 		}
 	}
 

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -20,8 +22,7 @@ public sealed class SpecialMatch : IDisposable
 		blue.Send("wait 30");
 		redAfterBlue = red.Screen();
 		Session.Walk(blue, "PlayerBlue", -5, 1);
-		Session.Walk(red, "PlayerRed", -9, 5, "rootMagicCircle_1");
-		ritual = red.Until("CountSheep/textCount \"0\"");
+		ritual = Session.Walk(red, "PlayerRed", -9, 5, "CountSheep/textCount \"0\"[^$]*rootMagicCircle_1");
 		red.Send("aim -3 5", "wait 60", "mouse 400 5000");
 		frozen = red.Screen();
 		specialRed = red.Until("PlayerRed\\(Clone\\)/Special1", 15);
@@ -52,12 +53,18 @@ public class SpecialTests : IClassFixture<SpecialMatch>
 		m = match;
 	}
 
+	static float Fill(string screen)
+	{
+		return float.Parse(Regex.Match(screen, "rootMagicCircle_1/fillMagicCircle_1 fill ([\\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
+	}
+
 	[Fact]
 	public void RitualSpendsTeamSheepFreezesThenTransformsForAWhile()
 	{
 		Assert.DoesNotContain("rootMagicCircle", m.blueInRedArea);
 		Assert.Contains("CountSheep/textCount \"3\"", m.redAfterBlue);
-		Assert.Matches("rootMagicCircle_1/fillMagicCircle_1 fill 0\\.9", m.ritual);
+		Assert.InRange(Fill(m.ritual), 0.9f, 1);
+		Assert.True(Fill(m.frozen) < Fill(m.ritual));
 		Assert.Equal(Player.Where(m.ritual, "PlayerRed").x, Player.Where(m.frozen, "PlayerRed").x, 1);
 		Assert.Contains("PlayerRed(Clone)/PlayerUI/rootTimeRitual", m.specialRed);
 		Assert.DoesNotContain("PlayerRed(Clone)/Normal", m.specialBlue);
