@@ -64,15 +64,9 @@ public static class PhotonNetwork
 	{
 		if (connectionState != ConnectionState.Disconnected)
 			return false;
-		string host = "localhost";
-		int port = 5055;
-		try
-		{
-			JsonNode s = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PhotonServerSettings.json")));
-			host = (string)s["ServerAddress"];
-			port = (int)s["ServerPort"];
-		}
-		catch (Exception) { }
+		JsonNode s = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PhotonServerSettings.json")));
+		string host = (string)s["ServerAddress"];
+		int port = (int)s["ServerPort"];
 		string env = Environment.GetEnvironmentVariable("PHOTON_PORT");
 		if (!string.IsNullOrEmpty(env))
 			port = int.Parse(env);
@@ -179,8 +173,8 @@ public static class PhotonNetwork
 			Exec(v, method, args);
 		if (room == null || toMaster && isMasterClient)
 			return;
-		Send(new JsonObject { ["t"] = "rpc", ["v"] = v.viewID, ["m"] = method, ["a"] = Enc(args), ["to"] = toMaster ? "m" : t >= PhotonTargets.AllViaServer ? "a" : "o",
-			["b"] = t == PhotonTargets.AllBuffered || t == PhotonTargets.OthersBuffered || t == PhotonTargets.AllBufferedViaServer });
+		Send(new JsonObject { ["t"] = "rpc", ["v"] = v.viewID, ["m"] = method, ["a"] = Enc(args), ["to"] = toMaster ? "m" : "o",
+			["b"] = t == PhotonTargets.AllBuffered || t == PhotonTargets.OthersBuffered });
 	}
 
 	// p is null for the room's properties. The setter's callback runs at once when in a room.
@@ -245,7 +239,6 @@ public static class PhotonNetwork
 		players.Clear();
 		inLobby = false;
 		player.ID = -1;
-		Call("OnDisconnectedFromPhoton");
 	}
 
 	static bool Handle(JsonObject m)
@@ -265,9 +258,6 @@ public static class PhotonNetwork
 				}
 				Call("OnReceivedRoomListUpdate");
 				break;
-			case "fail":
-				Call((bool)m["c"] ? "OnPhotonCreateRoomFailed" : "OnPhotonJoinRoomFailed", (object)new object[] { (short)1, (string)m["msg"] });
-				break;
 			case "in":
 				room = new Room { name = (string)m["n"], isOpen = (bool)m["o"], maxPlayers = (int)m["max"], customProperties = DecH(m["p"]) };
 				player.ID = (int)m["me"];
@@ -286,7 +276,7 @@ public static class PhotonNetwork
 				Call("OnPhotonPlayerConnected", np);
 				break;
 			case "pout":
-				int id = (int)m["id"], old = masterId;
+				int id = (int)m["id"];
 				PhotonPlayer gone = Find(id);
 				players.Remove(gone);
 				masterId = (int)m["m"];
@@ -297,8 +287,6 @@ public static class PhotonNetwork
 						Object.Destroy(pv.gameObject);
 					}
 				Call("OnPhotonPlayerDisconnected", gone);
-				if (masterId != old)
-					Call("OnMasterClientSwitched", Find(masterId));
 				break;
 			case "pp":
 				PhotonPlayer pp = Find((int)m["id"]);
@@ -329,7 +317,7 @@ public static class PhotonNetwork
 				{
 					v = View((int)e[0]);
 					if (v)
-						Observe(v, new PhotonStream(false, (object[])Dec(e[1])), Find((int)m["f"]));
+						Observe(v, new PhotonStream(false, (object[])Dec(e[1])));
 				}
 				break;
 		}
@@ -358,7 +346,7 @@ public static class PhotonNetwork
 			if (v.viewID <= 0 || !v.isMine)
 				continue;
 			PhotonStream s = new PhotonStream(true, null);
-			Observe(v, s, player);
+			Observe(v, s);
 			if (s.Count > 0)
 				d.Add(new JsonArray(v.viewID, Enc(s.data.ToArray())));
 		}
@@ -366,9 +354,9 @@ public static class PhotonNetwork
 			Send(new JsonObject { ["t"] = "ser", ["d"] = d });
 	}
 
-	static void Observe(PhotonView v, PhotonStream s, PhotonPlayer sender)
+	static void Observe(PhotonView v, PhotonStream s)
 	{
-		object[] args = { s, new PhotonMessageInfo(sender, v) };
+		object[] args = { s, new PhotonMessageInfo() };
 		foreach (MonoBehaviour b in v.GetComponents<MonoBehaviour>())
 			Invoke(b, "OnPhotonSerializeView", args, false);
 	}

@@ -30,9 +30,9 @@ namespace Photon
 	}
 }
 
-public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting, InitializingApplication }
+public enum ConnectionState { Disconnected, Connecting, Connected }
 
-public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
+public enum PhotonTargets { All, MasterClient, AllBuffered, OthersBuffered }
 
 public class PunRPC : Attribute
 {
@@ -95,11 +95,6 @@ public class PhotonPlayer
 		this.name = name;
 	}
 
-	public bool isLocal
-	{
-		get { return this == PhotonNetwork.player; }
-	}
-
 	public bool isMasterClient
 	{
 		get { return PhotonNetwork.room != null && ID == PhotonNetwork.masterId; }
@@ -156,11 +151,6 @@ public class PhotonStream
 		get { return writing; }
 	}
 
-	public bool isReading
-	{
-		get { return !writing; }
-	}
-
 	public int Count
 	{
 		get { return data.Count; }
@@ -179,12 +169,4 @@ public class PhotonStream
 
 public class PhotonMessageInfo
 {
-	public PhotonPlayer sender;
-	public PhotonView photonView;
-
-	public PhotonMessageInfo(PhotonPlayer sender, PhotonView view)
-	{
-		this.sender = sender;
-		photonView = view;
-	}
 }

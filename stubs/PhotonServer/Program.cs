@@ -38,12 +38,7 @@ static class Program
 
 	static void Main()
 	{
-		int port = 5055;
-		try
-		{
-			port = (int)JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PhotonServerSettings.json")))["ServerPort"];
-		}
-		catch (Exception) { }
+		int port = (int)JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PhotonServerSettings.json")))["ServerPort"];
 		string env = Environment.GetEnvironmentVariable("PHOTON_PORT");
 		if (!string.IsNullOrEmpty(env))
 			port = int.Parse(env);
@@ -163,11 +158,6 @@ static class Program
 				if (to == "m")
 				{
 					Send(r.players[0], m);
-					return;
-				}
-				if (to == "a")
-				{
-					Relay(r, null, m);
 					return;
 				}
 				break;

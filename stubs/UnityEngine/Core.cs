@@ -124,8 +124,7 @@ namespace UnityEngine
 
 		public static T[] FindObjectsOfType<T>(bool includeInactive)
 		{
-			return Engine.objects.Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.components.OfType<T>())
-				.Where(c => includeInactive || !(c is Behaviour) || ((Behaviour)(object)c).enabled).ToArray();
+			return Engine.objects.Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
 		}
 	}
 
@@ -190,17 +189,14 @@ namespace UnityEngine
 	{
 		public GameObject gameObject { get; internal set; }
 		public Transform transform { get { return gameObject.transform; } }
-		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
+		public string tag { get { return gameObject.tag; } }
 		public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 		public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
 	}
 
-	public class Behaviour : Component
-	{
-		public bool enabled = true;
-	}
+	public class Behaviour : Component { }
 
 	public class MonoBehaviour : Behaviour
 	{
@@ -213,8 +209,6 @@ namespace UnityEngine
 				Engine.coroutines.Add(c);
 			return c;
 		}
-
-		public void Invoke(string method, float time) { InvokeRepeating(method, time, -1); }
 
 		public void InvokeRepeating(string method, float time, float repeatRate)
 		{
@@ -411,8 +405,6 @@ namespace UnityEngine
 			foreach (var i in invokes.ToList())
 				if (i.owner && Time.time >= i.at && i.owner.gameObject.activeInHierarchy)
 				{
-					if (i.repeat < 0)
-						invokes.Remove(i);
 					i.at += i.repeat;
 					Call(i.owner, i.method);
 				}

@@ -57,12 +57,11 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public bool isKinematic, useGravity = true;
-		public float mass = 1;
 		public Vector3 velocity;
 
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
-			velocity += force / mass;
+			velocity += force;
 		}
 	}
 
