@@ -99,12 +99,11 @@ static class Program
 				return;
 			string n = (string)m["n"];
 			r = rooms.Find(x => x.name == n);
-			string err = t == "create" ? (r != null ? "A room with that name exists." : null)
-				: r == null ? "No room of that name." : !r.open ? "The room is closed." : r.max > 0 && r.players.Count >= r.max ? "The room is full." : null;
+			// A refused player goes back to the lobby: a taken name, or a missing, closed or full room.
+			bool refused = t == "create" ? r != null : r == null || !r.open || r.max > 0 && r.players.Count >= r.max;
 			p.lobby = false;
-			if (err != null)
+			if (refused)
 			{
-				Send(p, new JsonObject { ["t"] = "fail", ["c"] = t == "create", ["msg"] = err });
 				ToLobby(p);
 				return;
 			}
