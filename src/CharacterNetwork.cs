@@ -100,9 +100,9 @@ public class CharacterNetwork : Photon.PunBehaviour
             if (col.GetComponent<AttackingArea>().characterNet.gameObject != this.gameObject && controller.normalCharacter.activeSelf)
             {
                 controller.animState = Controller.AnimState.Damage;
-                // The RPC goes through the attacking area's character view, so SendDamage runs on
-                // that character on every client.
-                col.GetComponent<AttackingArea>().characterNet.photonView.RPC("SendDamage", PhotonTargets.All);
+                // The RPC goes through this character's view, so SendDamage runs on the character
+                // that was hit on every client.
+                photonView.RPC("SendDamage", PhotonTargets.All);
             }
         }
         else if(col.tag == "AreaSpecial_1")
@@ -243,7 +243,9 @@ public class CharacterNetwork : Photon.PunBehaviour
         GameController.instance.DisableTrail();
         // Pass or Not Pass for make Character Special
 
-        isPass = true;
+        // Nothing here recognizes a gesture to set isPassGesture, so a ritual that spent its sheep
+        // passes when its time is up; one skipped for too few sheep does not.
+        isPass = deleyCount > 0;
         if (isPass)
         {
             if (specialRitual == 1)

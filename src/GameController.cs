@@ -129,7 +129,7 @@ public class GameController : Photon.PunBehaviour {
 	IEnumerator IESpawnSheep(){
 
 		while (true) {
-			if (sheepList.Count < 6) {
+			if (sheepList.Count < sheepSpawnMax) {
 				Debug.Log ("Spawn Sheep");
 				Vector3 positionRandom = new Vector3 (UnityEngine.Random.Range (areaSpwanSheep.transform.position.x - areaSpwanSheep.transform.localScale.x * 0.5f, areaSpwanSheep.transform.position.x + areaSpwanSheep.transform.localScale.x * 0.5f),0.1f, UnityEngine.Random.Range (areaSpwanSheep.transform.position.z - areaSpwanSheep.transform.localScale.z * 0.5f, areaSpwanSheep.transform.position.z + areaSpwanSheep.transform.localScale.z * 0.5f));
 				GameObject newSheep = PhotonNetwork.InstantiateSceneObject (sheepPrefName, positionRandom, Quaternion.Euler (0, UnityEngine.Random.Range (0, 359), 0), 0, null);
@@ -283,7 +283,7 @@ public class GameController : Photon.PunBehaviour {
 		trailTouchEffect.SetActive (false);
 	}
 
-	public void OnPhotonCustomRoomPropertiesChanged (System.Collections.Hashtable propertiesThatChanged)
+	public void OnPhotonCustomRoomPropertiesChanged (ExitGames.Client.Photon.Hashtable propertiesThatChanged)
 	{
 		Debug.Log(propertiesThatChanged);
 

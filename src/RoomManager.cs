@@ -500,7 +500,7 @@ public class RoomManager : Photon.PunBehaviour {
 
 	/// <summary>
 	/// PUN passes the player and the changed properties. On any property change, that player's row
-	/// is moved to the other grid. The label comes from the changed "Team" value.
+	/// is moved to the grid of the changed "Team" value, which is also its label.
 	/// </summary>
 	private void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps)
 	{
@@ -531,11 +531,11 @@ public class RoomManager : Photon.PunBehaviour {
 			}
 		}
 
-		if(destroyTeam == 1)
+		if(destroyTeam != 0 && (int)hash["Team"] == (int)Team.Blue)
 		{
-			GameObject playerItem 						= (GameObject)Instantiate(playerObjectPref, Vector3.zero, Quaternion.identity);
 			if(playerObjectListTeam2.Count < 2)
 			{
+				GameObject playerItem 					= (GameObject)Instantiate(playerObjectPref, Vector3.zero, Quaternion.identity);
 				playerItem.transform.SetParent(gridPlayerObjectTeam2.transform);
 				playerItem.transform.localScale 		= new Vector3(1,1,1);
 				PlayerObject playObje 					= playerItem.GetComponent<PlayerObject>();
@@ -545,11 +545,11 @@ public class RoomManager : Photon.PunBehaviour {
 			}
 		}
 
-		if(destroyTeam == 2)
+		if(destroyTeam != 0 && (int)hash["Team"] == (int)Team.Red)
 		{
-			GameObject playerItem 						= (GameObject)Instantiate(playerObjectPref, Vector3.zero, Quaternion.identity);
 			if(playerObjectListTeam1.Count < 2)
 			{
+				GameObject playerItem 					= (GameObject)Instantiate(playerObjectPref, Vector3.zero, Quaternion.identity);
 				playerItem.transform.SetParent(gridPlayerObjectTeam1.transform);
 				playerItem.transform.localScale 		= new Vector3(1,1,1);
 				PlayerObject playObje 					= playerItem.GetComponent<PlayerObject>();

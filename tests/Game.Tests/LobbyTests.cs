@@ -46,6 +46,7 @@ public class LobbyTests
 			Session.Create(ann);
 			foreach (string name in new[] { "Bob", "Cid", "Dan" })
 				Session.Join(m.Lobby(name), "Ann");
+			ann.Until("Team2/PlayerObject\\(Clone\\)/PlayerName \"Cid\"[^$]*PlayerName \"Dan\"");
 			string room = Session.Join(eve, "Ann");
 			Assert.Contains("textDebug \"Player full.\"", eve.Until("PlayerCount \"4/4\"[^$]*textDebug \"Player full.\""));
 			ann.Send("press Go");

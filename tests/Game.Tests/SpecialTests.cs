@@ -6,8 +6,9 @@ using Xunit;
 
 /// <summary>
 /// One match for the jobs that need a ritual: Ann (Red) scores three sheep, Bob (Blue) tries Red's
-/// ritual area, Ann does ritual 1, Bob walks into her attacking area, and Ann attacks Blue's base
-/// in her special form until its HP is gone and the form ends. Each job's test reads what it showed.
+/// ritual area and picks a sheep, Ann does ritual 1, Bob walks into her attacking area with it, and
+/// Ann attacks Blue's base in her special form until its HP is gone and the form ends. Each job's
+/// test reads what it showed.
 /// </summary>
 public sealed class SpecialMatch : IDisposable
 {
@@ -21,6 +22,7 @@ public sealed class SpecialMatch : IDisposable
 		blueInRedArea = Session.Walk(blue, "PlayerBlue", -9, 5);
 		blue.Send("wait 30");
 		redAfterBlue = red.Screen();
+		Session.Pick(blue, "PlayerBlue");
 		Session.Walk(blue, "PlayerBlue", -5, 1);
 		ritual = Session.Walk(red, "PlayerRed", -9, 5, "CountSheep/textCount \"0\"[^$]*rootMagicCircle_1");
 		red.Send("aim -3 5", "wait 60", "mouse 400 5000");
@@ -76,6 +78,7 @@ public class SpecialTests : IClassFixture<SpecialMatch>
 	public void NormalFormWalkingIntoAnEnemySpecialFormIsKnockedDown()
 	{
 		Assert.Contains("PlayerBlue(Clone)/Normal playing Down", m.knocked);
+		Assert.DoesNotContain("PlayerBlue(Clone)/PointPickSheep/Sheep", m.hitBlue);
 	}
 
 	[Fact]
