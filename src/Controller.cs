@@ -37,7 +37,7 @@ public class Controller : MonoBehaviour
     float valPower = 1;
 
     [HideInInspector]
-    Vector3 oldDistance;
+    Vector3 oldPosition;
     [HideInInspector]
     public Vector3 moveDir;
     [HideInInspector]
@@ -75,12 +75,12 @@ public class Controller : MonoBehaviour
 	
     public void ClientControl()
     {
-        Ray rayReSpawn = Camera.main.ScreenPointToRay(Input.mousePosition);
+        Ray rayPointer = Camera.main.ScreenPointToRay(Input.mousePosition);
         RaycastHit hit;
 
         // Layer mask 512 is bit 9, so the ray only hits colliders on layer 9, out to 100 units; a
         // miss leaves the character still for this frame.
-        if (Physics.Raycast(rayReSpawn, out hit, 100, 512))
+        if (Physics.Raycast(rayPointer, out hit, 100, 512))
         {
             Vector3 targetPos = transform.position;
             // The look target is the character's position flattened to y = 0, so the turn
@@ -143,10 +143,10 @@ public class Controller : MonoBehaviour
                 grapTime = Time.time;
             }
 
-            Ray rayReSpawn = Camera.main.ScreenPointToRay(Input.GetTouch(0).position);
+            Ray rayPointer = Camera.main.ScreenPointToRay(Input.GetTouch(0).position);
             RaycastHit hit;
 
-            if (Physics.Raycast(rayReSpawn, out hit, 100, 512))
+            if (Physics.Raycast(rayPointer, out hit, 100, 512))
             {
                 Vector3 targetPos = transform.position;
                 targetPos.y = 0;
@@ -231,7 +231,7 @@ public class Controller : MonoBehaviour
     /// </summary>
     public void MovingAnimation()
     {
-        if (Vector3.Distance(oldDistance, transform.position) > 0.03f)
+        if (Vector3.Distance(oldPosition, transform.position) > 0.03f)
         {
             if (CheckingCanAnimation())
                 animState = AnimState.Run;
@@ -242,7 +242,7 @@ public class Controller : MonoBehaviour
                 animState = AnimState.Idle;
         }
 
-        oldDistance = transform.position;
+        oldPosition = transform.position;
     }
 
     /// <summary>
