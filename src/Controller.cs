@@ -354,16 +354,14 @@ public class Controller : MonoBehaviour
         if (mySheep != null)
             Destroy(mySheep);
 
-        GameObject mySheep1 = (GameObject)Instantiate(Resources.Load("Sheep-1"), pointPickSheep.position, pointPickSheep.rotation);
-        mySheep1.transform.SetParent(pointPickSheep);
+        mySheep = (GameObject)Instantiate(Resources.Load("Sheep-1"), pointPickSheep.position, pointPickSheep.rotation);
+        mySheep.transform.SetParent(pointPickSheep);
         // The sheep snaps to the pick point and faces the way the character faces, whatever
         // rotation the prefab has.
-        mySheep1.transform.localPosition = Vector3.zero;
-        mySheep1.transform.rotation = transform.rotation;
+        mySheep.transform.localPosition = Vector3.zero;
+        mySheep.transform.rotation = transform.rotation;
 
-        mySheep1.GetComponent<Animator>().Play("Pick");
-
-        mySheep = mySheep1;
+        mySheep.GetComponent<Animator>().Play("Pick");
 
         SoundManager.Instance.PlayingSound("sheep0");
     }

@@ -119,8 +119,7 @@ public class RoomManager : Photon.PunBehaviour {
 		// The room list is rebuilt from scratch on every update, so old rows are destroyed first.
 		for(int i = 0 ;i < roomObjectList.Count;i++)
 		{
-			GameObject d = roomObjectList[i].gameObject;
-			Destroy(d);
+			Destroy(roomObjectList[i].gameObject);
 		}
 
 		roomObjectList.Clear();
