@@ -166,7 +166,7 @@ public class RoomManager : Photon.PunBehaviour {
 			// Rows go into the grid for the player's team. If that grid already has two rows, the
 			// player's "Team" property is rewritten to the other team and the row goes there
 			// instead.
-			if((int)PhotonNetwork.playerList[i].customProperties["Team"] == 1)
+			if((int)PhotonNetwork.playerList[i].customProperties["Team"] == (int)Team.Red)
 			{
 				if(playerObjectListTeam1.Count < 2)
 				{
