@@ -333,7 +333,7 @@ public class CharacterNetwork : Photon.PunBehaviour
         if (!controller.normalCharacter.activeSelf)
         {
             RaycastHit hitTower;
-            bool condition = true;
+            bool isNoTarget = true;
 
             if (Physics.Raycast(transform.position, transform.forward, out hitTower, 1.0f))
             {
@@ -343,7 +343,7 @@ public class CharacterNetwork : Photon.PunBehaviour
                     if(hitTower.collider.tag == "BaseRed")
                     {
                         controller.animState = Controller.AnimState.Attack;
-                        condition = false;
+                        isNoTarget = false;
                     }
                 }
                 else
@@ -351,7 +351,7 @@ public class CharacterNetwork : Photon.PunBehaviour
                     if (hitTower.collider.tag == "BaseBlue")
                     {
                         controller.animState = Controller.AnimState.Attack;
-                        condition = false;
+                        isNoTarget = false;
                     }
                 }
             }
@@ -372,14 +372,14 @@ public class CharacterNetwork : Photon.PunBehaviour
                         && !hit.collider.GetComponent<Controller>().normalCharacter.activeSelf)
                     {
                         controller.animState = Controller.AnimState.Attack;
-                        condition = false;
+                        isNoTarget = false;
                     }
                 }
             }
 
             // Drops back to Idle when neither a tower nor an enemy is within 1 unit, so the attack
             // animation stops.
-            if(condition && (controller.animState == Controller.AnimState.Attack))
+            if(isNoTarget && (controller.animState == Controller.AnimState.Attack))
             {
                 controller.animState = Controller.AnimState.Idle;
             }
